@@ -5,21 +5,15 @@ using System.Windows.Ink;
 using System.Windows.Media.Animation;
 using Microsoft.Phone.Controls;
 
-namespace Beatbox
+namespace BeatBox
 {
 	/// <summary>
 	/// Main menu page that leads to the other pages of the App.
 	/// </summary>
 	public partial class MainPage : PhoneApplicationPage
 	{
-		// Constructor
-		public MainPage()
-		{
-			InitializeComponent();
-		}
-
 		//all buttons lead somewhere, 3 buttons and 3 pages
-		private void button1_Click(object sender, RoutedEventArgs e)
+		private void btnFreestyle_Click(object sender, RoutedEventArgs e)
 		{
 			NavigationService.Navigate(new Uri("/Freestyle.xaml", UriKind.RelativeOrAbsolute));
 		}

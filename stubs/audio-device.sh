@@ -1,0 +1,14 @@
+# Stand-in for the phone's microphone and speakers: a PulseAudio daemon whose default sink
+# discards what plays and whose default source hears a sine tone in real time.
+# Source it (". stubs/audio-device.sh"): it exports XDG_RUNTIME_DIR, where OpenAL finds the daemon.
+export XDG_RUNTIME_DIR="${XDG_RUNTIME_DIR:-/tmp/beatbox-pulse}"
+mkdir -p "$XDG_RUNTIME_DIR" && chmod 700 "$XDG_RUNTIME_DIR"
+if ! pactl info >/dev/null 2>&1; then
+    pulseaudio -n --daemonize=yes --exit-idle-time=-1 --log-level=error \
+        -L "module-native-protocol-unix" \
+        -L "module-null-sink sink_name=speaker" \
+        -L "module-sine sink=speaker frequency=440"
+    for i in $(seq 50); do pactl info >/dev/null 2>&1 && break; sleep 0.1; done
+    pactl set-default-sink speaker
+    pactl set-default-source speaker.monitor
+fi
