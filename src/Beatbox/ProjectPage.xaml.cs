@@ -106,7 +106,7 @@ namespace BeatBox
                 CleanUp();
                 foreach (var name in (Application.Current as App).ProjectInstance._memoryStreams.Keys)
                 {
-                    _memoryStreams.Add(name, new MemoryStream((Application.Current as App).ProjectInstance._memoryStreams[name], 0,0, false, true));
+                    _memoryStreams.Add(name, new MemoryStream((Application.Current as App).ProjectInstance._memoryStreams[name], false));
                     _samples.Add(name, new SoundEffect((Application.Current as App).ProjectInstance._memoryStreams[name],
                             _microphone.SampleRate, AudioChannels.Mono));
                     samplesList.Items.Add(name);
@@ -159,7 +159,7 @@ namespace BeatBox
                 // Add samples
                 foreach (var sample in _memoryStreams.Keys)
                 {
-                    (Application.Current as App).ProjectInstance._memoryStreams.Add(sample, _memoryStreams[sample].GetBuffer());
+                    (Application.Current as App).ProjectInstance._memoryStreams.Add(sample, _memoryStreams[sample].ToArray());
                 }
                 // Project duration
                 (Application.Current as App).ProjectInstance._projectDuration = _projectDuration;
@@ -168,13 +168,12 @@ namespace BeatBox
 
          #region Add & Remove Sample
         /// <summary>
-        /// Runs once per filled microphone buffer, every 100 ms here, and appends the raw PCM
-        /// bytes.
+        /// Runs when the microphone has data and appends the raw PCM bytes that GetData read.
         /// </summary>
         private void _microphone_BufferReady(object sender, EventArgs e)
         {
-            _microphone.GetData(_buffer);
-            _currentMemoryStream.Write(_buffer, 0, _buffer.Length);
+            int length = _microphone.GetData(_buffer);
+            _currentMemoryStream.Write(_buffer, 0, length);
             // The 10-second limit is checked only when a buffer arrives, so a clip can run up to
             // one buffer past 10 s.
             if (_stopWatch.Elapsed >= TimeSpan.FromSeconds(10))
@@ -197,8 +196,8 @@ namespace BeatBox
             // must stay paired, or buffers would be written twice.
             _microphone.BufferReady += new EventHandler<EventArgs>(_microphone_BufferReady);
             _microphone.BufferDuration = _fromMilliseconds;
-            // The buffer is sized to exactly one BufferDuration of audio, so each GetData call
-            // fills it completely.
+            // The buffer is sized to one BufferDuration of audio, the most that a GetData call
+            // reads.
             _buffer = new byte[_microphone.GetSampleSizeInBytes(_microphone.BufferDuration)];
             _currentMemoryStream = new MemoryStream();
             _microphone.Start();
@@ -351,9 +350,9 @@ namespace BeatBox
             Border border = sender as Border;
             border.BorderBrush = new SolidColorBrush(Colors.Yellow);
             int channelNr = int.Parse(border.Name.Substring(0, 1)); // texts containing "x;y"              
-            // The start position is recovered from the left margin, so margin / scale must
-            // round-trip exactly to the storyboard's Duration for the lookup below to find it.
-            TimeSpan duration = TimeSpan.FromSeconds(border.Margin.Left / TimelineScale);
+            // The start position is recovered from the left margin, rounded to whole milliseconds
+            // as starts are entered, so that the lookup below finds the storyboard's Duration.
+            TimeSpan duration = TimeSpan.FromMilliseconds(Math.Round(border.Margin.Left / TimelineScale * 1000));
             label.Text = "Start position:";
             // The value in parentheses is the sample's length, shown in the same ss.mmm form.
             tbSampleInfo.Text = (border.Child as TextBlock).Text + " (" + GetFormattedStartPosition(_samples[(border.Child as TextBlock).Text].Duration) + ")";
@@ -602,6 +601,10 @@ namespace BeatBox
                 MessageBox.Show("Set sample name");
                 return;
             }
+            // The name is cut to 20 characters before the uniqueness check, so the check sees the
+            // name that is stored.
+            if (name.Length > 20)
+                name = name.Substring(0, 20);
             // Sample names are unique keys across _samples, _memoryStreams and the list.
             if (!_samples.Keys.Contains(name))
             {
@@ -609,10 +612,6 @@ namespace BeatBox
                 // array.
                 SoundEffect correctSample = new SoundEffect(_currentMemoryStream.GetBuffer(), 0, (int)_currentMemoryStream.Length,
                    _microphone.SampleRate, AudioChannels.Mono, 0, 0);
-                // The 20-character cut happens after the uniqueness check, so the check sees the
-                // untruncated name.
-                if (name.Length > 20)
-                    name = name.Substring(0, 20);
                 _memoryStreams.Add(name, _currentMemoryStream);
                 _samples.Add(name, correctSample);
                 samplesList.Items.Add(name);
@@ -813,7 +812,7 @@ namespace BeatBox
             // Add samples
             foreach (var sample in _memoryStreams.Keys)
             {
-                (Application.Current as App).ProjectInstance._memoryStreams.Add(sample, _memoryStreams[sample].GetBuffer());
+                (Application.Current as App).ProjectInstance._memoryStreams.Add(sample, _memoryStreams[sample].ToArray());
             }
             // Project duration
             (Application.Current as App).ProjectInstance._projectDuration = _projectDuration;
