@@ -1,6 +1,9 @@
+#!/usr/bin/env bash
 # Stand-in for the phone's microphone and speakers: a PulseAudio daemon whose default sink
 # discards what plays and whose default source hears a sine tone in real time.
-# Source it (". stubs/audio-device.sh"): it exports XDG_RUNTIME_DIR, where OpenAL finds the daemon.
+# Usage: stubs/audio-device.sh COMMAND... starts the daemon if it isn't running, then runs the
+# command with XDG_RUNTIME_DIR set to where OpenAL finds the daemon.
+set -e
 export XDG_RUNTIME_DIR="${XDG_RUNTIME_DIR:-/tmp/beatbox-pulse}"
 mkdir -p "$XDG_RUNTIME_DIR" && chmod 700 "$XDG_RUNTIME_DIR"
 if ! pactl info >/dev/null 2>&1; then
@@ -12,3 +15,4 @@ if ! pactl info >/dev/null 2>&1; then
     pactl set-default-sink speaker
     pactl set-default-source speaker.monitor
 fi
+exec "$@"
