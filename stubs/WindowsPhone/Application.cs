@@ -30,7 +30,7 @@ namespace System.Windows
             int component = path.IndexOf(";component/");
             path = component >= 0 ? path.Substring(component + ";component/".Length) : path.TrimStart('/');
             var stream = Current.GetType().Assembly.GetManifestResourceStream(path);
-            return stream == null ? null : new StreamResourceInfo(stream, null);
+            return stream == null ? null : new StreamResourceInfo(stream);
         }
 
         internal static XElement ReadXaml(Uri uri)
@@ -93,9 +93,8 @@ namespace System.Windows.Resources
 {
     public class StreamResourceInfo
     {
-        public StreamResourceInfo(Stream stream, string contentType) { Stream = stream; ContentType = contentType; }
+        public StreamResourceInfo(Stream stream) { Stream = stream; }
 
         public Stream Stream { get; }
-        public string ContentType { get; }
     }
 }

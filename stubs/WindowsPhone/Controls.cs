@@ -166,7 +166,7 @@ namespace System.Windows.Input
 
     public delegate void MouseButtonEventHandler(object sender, MouseButtonEventArgs e);
 
-    public enum InputScopeNameValue { Default, Number, TimeMinorSec }
+    public enum InputScopeNameValue { TimeMinorSec }
 
     public class InputScopeName
     {
