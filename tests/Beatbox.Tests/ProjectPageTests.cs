@@ -30,7 +30,7 @@ namespace Beatbox.Tests
             Emulator.Tap("btnConfirmSampleName");
             Assert.Contains("list samplesList [s1]", Show());
             var sample = Field<Dictionary<string, SoundEffect>>(Emulator.Page, "_samples")["s1"];
-            Assert.InRange(sample.Duration.TotalSeconds, 0.1, 2.5);
+            Assert.InRange(sample.Duration.TotalSeconds, 0.7 * 2.5, 2.5 + 0.1); // at most one microphone buffer more
         }
 
         [Fact]
