@@ -333,6 +333,7 @@ namespace BeatBox
             _stbToSet = null;
             _borderToSet = null;
             DetermineProjectDuration(oldSamplePostition, newSamplePosition);
+            Project.isSaved = false;
             DisableAllControls(btnStartRec, btnPlaySample, btnAddSample, btnRemoveSample, borderSamplesList, btnPlayAll, btnSaveProject);
         }
 
@@ -590,6 +591,7 @@ namespace BeatBox
             AddSampleToTimeLine(samplesList.SelectedItem.ToString(), channelNr - 1, startPosition);
             // A new placement has no old end, so Zero is passed and only extension can happen.
             DetermineProjectDuration(TimeSpan.Zero, _samples[samplesList.SelectedItem.ToString()].Duration + startPosition);
+            Project.isSaved = false;
             DisableAllControls(btnStartRec, btnPlaySample, btnAddSample, btnRemoveSample, borderSamplesList, btnPlayAll, btnSaveProject);
         }
 
@@ -615,6 +617,7 @@ namespace BeatBox
                 _memoryStreams.Add(name, _currentMemoryStream);
                 _samples.Add(name, correctSample);
                 samplesList.Items.Add(name);
+                Project.isSaved = false;
                 DisableAllControls(btnStartRec, btnPlaySample, btnAddSample, btnRemoveSample, borderSamplesList, btnPlayAll, btnSaveProject);
             }
             else
@@ -700,6 +703,7 @@ namespace BeatBox
 
             _stbToSet = null;
             _borderToSet = null;
+            Project.isSaved = false;
             DisableAllControls(btnStartRec, btnPlaySample, btnAddSample, btnRemoveSample, borderSamplesList, btnPlayAll, btnSaveProject);
         }
 
@@ -756,6 +760,7 @@ namespace BeatBox
                 _memoryStreams.Remove(name);
                 _samples.Remove(name);
                 samplesList.Items.RemoveAt(samplesList.SelectedIndex);
+                Project.isSaved = false;
             }
         }
 

@@ -51,6 +51,21 @@ namespace Beatbox.Tests
         }
 
         [Fact]
+        public void AChangeAfterSaving_IsUnsavedAgain_AndResumeKeepsIt()
+        {
+            LicenseInformation.FullVersion = true;
+            OpenProject(("s1", 1));
+            Save("demo");
+            Place("s1", 5, "10.000");
+            Emulator.Back();
+            Emulator.Answer(false);
+            Emulator.Tap("btnNewProject");
+            Assert.Equal(1, Messages("Current project has not been saved since last change."));
+            Emulator.Tap("btnResumeProject");
+            Assert.Contains("4;10000", Blocks().Keys);
+        }
+
+        [Fact]
         public void Resume_RebuildsTheTimelineFromTheProject()
         {
             App.ProjectInstance._channels[2][TimeSpan.FromMilliseconds(1500)] = "s1";
