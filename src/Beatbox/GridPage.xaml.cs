@@ -155,12 +155,15 @@ namespace Beatbox
 			sounds = new SoundEffect[4];
 			Stream stream = TitleContainer.OpenStream("Audio/kick01.wav");
 			sounds[0] = SoundEffect.FromStream(stream);
+			stream.Close();
 
 			stream = TitleContainer.OpenStream("Audio/hat01.wav");
 			sounds[1] = SoundEffect.FromStream(stream);
+			stream.Close();
 
 			stream = TitleContainer.OpenStream("Audio/snare02.wav");
 			sounds[2] = SoundEffect.FromStream(stream);
+			stream.Close();
 
 			stream = TitleContainer.OpenStream("Audio/clap01.wav");
 			sounds[3] = SoundEffect.FromStream(stream);

@@ -176,7 +176,9 @@ namespace BeatBox
         {
             // Every file in the app's store counts as a project name except the unsaved slot, and
             // this call is outside any try, so a storage failure reaches the caller.
-            string[] saves = IsolatedStorageFile.GetUserStoreForApplication().GetFileNames();
+            string[] saves;
+            using (IsolatedStorageFile isoStoreFile = IsolatedStorageFile.GetUserStoreForApplication())
+                saves = isoStoreFile.GetFileNames();
 
             List<string> list = new List<string>();
 

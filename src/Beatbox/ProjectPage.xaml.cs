@@ -225,8 +225,10 @@ namespace BeatBox
         private bool IsSampleOverlapping(string sample, int channelNr, TimeSpan startPosition)
         {
             // Rejects a new sample whose start falls inside an existing sample beyond the allowed
-            // overlap, or whose end does. Example: an existing sample at 1000 ms lasting 800 ms
-            // rejects a start in [1000, 1600) ms and an end in (1200, 1800] ms.
+            // overlap, or whose end does, or that covers an existing sample longer than the allowed
+            // overlap. Example: an existing sample at 1000 ms lasting 800 ms rejects a start in
+            // [1000, 1600) ms, an end in (1200, 1800] ms, and a start before 1000 ms with an end
+            // after 1800 ms.
             TimeSpan duration = _samples[sample].Duration;
             foreach (var stb in _channels[channelNr]) // Go through channels timeline
             {
@@ -237,6 +239,9 @@ namespace BeatBox
                     return true;
                 if (startPosition + duration > stb.Duration + TimeSpan.FromMilliseconds(MiliSecondOverlapBorder)
                     && startPosition + duration <= stb.Duration + durationExising) // new end position
+                    return true;
+                if (startPosition < stb.Duration && startPosition + duration > stb.Duration + durationExising
+                    && durationExising > TimeSpan.FromMilliseconds(MiliSecondOverlapBorder)) // new sample covers the existing one
                     return true;
             }
             return false;
@@ -486,10 +491,11 @@ namespace BeatBox
         #region Player events
         private void channel_Completed(object sender, EventArgs e)
         {
-            // At most 12 instances are kept; the oldest reference is dropped when a new one is
-            // added.
+            // At most 12 instances are kept; the oldest is disposed, which stops it, when a new one
+            // is added.
             if (_lstEffectInstances.Count >= 12) // We create 12 instances, so that some sounds can already be preloaded
             {
+                _lstEffectInstances[0].Dispose();
                 _lstEffectInstances.RemoveAt(0);
             }
             _lstEffectInstances.Add(_samples[(sender as Storyboard).GetValue(Storyboard.TargetNameProperty) as string].CreateInstance());

@@ -123,14 +123,16 @@ namespace Beatbox.Tests
         [Fact]
         public void Add_RefusesOverlapsOfMoreThan200Milliseconds()
         {
-            OpenProject(("s1", 1), ("s2", 1));
+            OpenProject(("s1", 1), ("s2", 1), ("s3", 2));
             Assert.True(Place("s1", 1, "01.000"));
             Assert.True(Place("s1", 2, "01.000"));
             Assert.False(Place("s2", 1, "01.799"));
             Assert.True(Place("s2", 1, "01.800"));
             Assert.False(Place("s2", 2, "00.201"));
             Assert.True(Place("s2", 2, "00.200"));
-            Assert.Equal(2, Messages(Overlap));
+            Assert.True(Place("s1", 3, "03.000"));
+            Assert.False(Place("s3", 3, "02.500")); // covers s1 whole
+            Assert.Equal(3, Messages(Overlap));
         }
 
         [Fact]
